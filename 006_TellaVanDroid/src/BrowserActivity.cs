@@ -11,6 +11,7 @@ using Android.Runtime;
 using Android.Webkit;
 using Android.Widget;
 using Java.IO;
+using Galnolio.MvvmCross.Core.Droid;
 using Galnolio.MvvmCross.Logger;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Droid.Platform;

@@ -11,6 +11,122 @@ namespace TellaVan.Droid {
 	/// </summary>
 	public partial class Resource {
 		
+		public partial class Attribute {
+			
+			// aapt resource value: 0x7F030097
+			public const int typeface = 2130903191;
+			
+			static Attribute() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Attribute() {
+			}
+		}
+		
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7F070000
+			public const int app_icon = 2131165184;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Id {
+			
+			// aapt resource value: 0x7F080000
+			public const int backButton = 2131230720;
+			
+			// aapt resource value: 0x7F080001
+			public const int loginButton = 2131230721;
+			
+			// aapt resource value: 0x7F080002
+			public const int loginEditText = 2131230722;
+			
+			// aapt resource value: 0x7F080003
+			public const int loginIncorrectImage = 2131230723;
+			
+			// aapt resource value: 0x7F080004
+			public const int loginIncorrectTextView = 2131230724;
+			
+			// aapt resource value: 0x7F080005
+			public const int passwordEditText = 2131230725;
+			
+			// aapt resource value: 0x7F080006
+			public const int passwordIncorrectImage = 2131230726;
+			
+			// aapt resource value: 0x7F080007
+			public const int resetPasswordButton = 2131230727;
+			
+			// aapt resource value: 0x7F080008
+			public const int webView = 2131230728;
+			
+			static Id() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Id() {
+			}
+		}
+		
+		public partial class Layout {
+			
+			// aapt resource value: 0x7F0B0000
+			public const int BrowserView = 2131427328;
+			
+			// aapt resource value: 0x7F0B0001
+			public const int LoginView = 2131427329;
+			
+			// aapt resource value: 0x7F0B0002
+			public const int SplashScreenView = 2131427330;
+			
+			static Layout() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout() {
+			}
+		}
+		
+		public partial class String {
+			
+			// aapt resource value: 0x7F0D0000
+			public const int app_name = 2131558400;
+			
+			// aapt resource value: 0x7F0D0001
+			public const int back_button = 2131558401;
+			
+			// aapt resource value: 0x7F0D0002
+			public const int global_push_channel_name = 2131558402;
+			
+			// aapt resource value: 0x7F0D0003
+			public const int login_button = 2131558403;
+			
+			// aapt resource value: 0x7F0D0004
+			public const int login_hint = 2131558404;
+			
+			// aapt resource value: 0x7F0D0005
+			public const int login_incorrect = 2131558405;
+			
+			// aapt resource value: 0x7F0D0006
+			public const int password_hint = 2131558406;
+			
+			// aapt resource value: 0x7F0D0007
+			public const int reset_password_button = 2131558407;
+			
+			static String() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private String() {
+			}
+		}
+		
 		public partial class Xml {
 			
 			// aapt resource value: 0x7f050000
@@ -25,6 +141,133 @@ namespace TellaVan.Droid {
 		}
 		
 		public partial class Styleable {
+			
+			public static int[] ActionBar;
+			
+			public static int[] ActionBarLayout;
+			
+			public static int[] ActionMenuItemView;
+			
+			public static int[] ActionMenuView;
+			
+			public static int[] ActionMode;
+			
+			public static int[] ActivityChooserView;
+			
+			public static int[] AlertDialog;
+			
+			public static int[] AppBarLayout;
+			
+			public static int[] AppBarLayoutStates;
+			
+			public static int[] AppBarLayout_Layout;
+			
+			public static int[] AppCompatImageView;
+			
+			public static int[] AppCompatSeekBar;
+			
+			public static int[] AppCompatTextHelper;
+			
+			public static int[] AppCompatTextView;
+			
+			public static int[] AppCompatTheme;
+			
+			public static int[] BottomNavigationView;
+			
+			public static int[] BottomSheetBehavior_Layout;
+			
+			public static int[] ButtonBarLayout;
+			
+			public static int[] CollapsingToolbarLayout;
+			
+			public static int[] CollapsingToolbarLayout_Layout;
+			
+			public static int[] ColorStateListItem;
+			
+			public static int[] CompoundButton;
+			
+			public static int[] CoordinatorLayout;
+			
+			public static int[] CoordinatorLayout_Layout;
+			
+			public static int[] DesignTheme;
+			
+			public static int[] DrawerArrowToggle;
+			
+			public static int[] FloatingActionButton;
+			
+			public static int[] FloatingActionButton_Behavior_Layout;
+			
+			public static int[] FontFamily;
+			
+			public static int[] FontFamilyFont;
+			
+			public static int[] ForegroundLinearLayout;
+			
+			public static int[] LinearLayoutCompat;
+			
+			public static int[] LinearLayoutCompat_Layout;
+			
+			public static int[] ListPopupWindow;
+			
+			public static int[] MenuGroup;
+			
+			public static int[] MenuItem;
+			
+			public static int[] MenuView;
+			
+			public static int[] MvxBinding;
+			
+			public static int[] MvxControl;
+			
+			public static int[] MvxExpandableListView;
+			
+			public static int[] MvxImageView;
+			
+			public static int[] MvxListView;
+			
+			public static int[] NavigationView;
+			
+			public static int[] PopupWindow;
+			
+			public static int[] PopupWindowBackgroundState;
+			
+			public static int[] RecycleListView;
+			
+			public static int[] RecyclerView;
+			
+			public static int[] ScrimInsetsFrameLayout;
+			
+			public static int[] ScrollingViewBehavior_Layout;
+			
+			public static int[] SearchView;
+			
+			public static int[] SnackbarLayout;
+			
+			public static int[] Spinner;
+			
+			public static int[] SwitchCompat;
+			
+			public static int[] TabItem;
+			
+			public static int[] TabLayout;
+			
+			public static int[] TextAppearance;
+			
+			public static int[] TextInputLayout;
+			
+			public static int[] Toolbar;
+			
+			public static int[] Typeface;
+			
+			public static int[] View;
+			
+			public static int[] ViewBackgroundHelper;
+			
+			public static int[] ViewStubCompat;
+			
+			// aapt resource value: 0
+			public const int Typeface_typeface = 0;
 			
 			static Styleable() {
 				ActionBar = new int[] {

@@ -1,0 +1,73 @@
+// Stand-in for Firebase on the device (Firebase, Firebase.Iid, Firebase.Messaging): a token per
+// install kept in the data folder until DeleteInstanceId; the device delivers a push message to
+// the app's messaging service on a worker thread.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Android.Device;
+
+namespace Firebase
+{
+    public class FirebaseApp : Java.Lang.Object
+    {
+        public static FirebaseApp InitializeApp(Android.Content.Context context)
+        {
+            return new FirebaseApp();
+        }
+    }
+}
+
+namespace Firebase.Iid
+{
+    public class FirebaseInstanceId : Java.Lang.Object
+    {
+        public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
+
+        private static string TokenFile
+        {
+            get { return Path.Combine(Phone.Current.DataFolder, "firebase", "token"); }
+        }
+
+        public string Token
+        {
+            get
+            {
+                lock (this)
+                {
+                    if (!File.Exists(TokenFile))
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(TokenFile));
+                        File.WriteAllText(TokenFile, Convert.ToBase64String(Guid.NewGuid().ToByteArray()) + ":" + Guid.NewGuid().ToString("N"));
+                    }
+                    return File.ReadAllText(TokenFile);
+                }
+            }
+        }
+
+        public void DeleteInstanceId()
+        {
+            lock (this)
+                File.Delete(TokenFile);
+        }
+    }
+}
+
+namespace Firebase.Messaging
+{
+    public class RemoteMessage : Java.Lang.Object
+    {
+        public RemoteMessage(IDictionary<string, string> data)
+        {
+            Data = data;
+        }
+
+        public IDictionary<string, string> Data { get; private set; }
+    }
+
+    public class FirebaseMessagingService : Android.App.Service
+    {
+        public virtual void OnMessageReceived(RemoteMessage message)
+        {
+        }
+    }
+}
