@@ -153,7 +153,7 @@ namespace Android.Webkit
                             return;
                         if ((int)response.StatusCode / 100 == 3 && response.Headers.Location != null)
                         {
-                            url = new Uri(new Uri(url), response.Headers.Location).ToString();
+                            url = new Uri(new Uri(url), response.Headers.Location).AbsoluteUri;
                             if (client.ShouldOverrideUrlLoading(this, url))
                                 return;
                             continue;
@@ -183,7 +183,7 @@ namespace Android.Webkit
             Links = Regex.Matches(html, "<a\\s[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase)
                 .Cast<Match>()
                 .Select(m => new KeyValuePair<string, string>(WebUtility.HtmlDecode(Regex.Replace(m.Groups[2].Value, "<.*?>", "").Trim()),
-                                                              new Uri(new Uri(url), WebUtility.HtmlDecode(m.Groups[1].Value)).ToString()))
+                                                              new Uri(new Uri(url), WebUtility.HtmlDecode(m.Groups[1].Value)).AbsoluteUri))
                 .ToList();
             FileInputs = Regex.Matches(html, "<input[^>]*type=\"file\"", RegexOptions.IgnoreCase).Count;
             Uploaded = null;
