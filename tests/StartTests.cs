@@ -70,6 +70,7 @@ namespace TellaVan.Tests
         public void EmptyPasswordShowsTheIncorrectMarks()
         {
             var phone = Device.Start();
+            var logins = Portal.State()["logins"].Count();
 
             phone.Type("loginEditText", "ann");
             phone.Click("loginButton");
@@ -78,7 +79,7 @@ namespace TellaVan.Tests
             Assert.True(phone.Visible("loginIncorrectImage"));
             Assert.True(phone.Visible("passwordIncorrectImage"));
             Assert.IsType<LoginActivity>(phone.Top);
-            Assert.Null(phone.Crash);
+            Assert.Equal(logins, Portal.State()["logins"].Count());
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the portal's servers (ASP.NET Core from the SDK's shared framework), run by
 // stubs/network.sh on port 443 for secure.portal.example (SOAP login, pages, documents, sign-out),
 // secure.housingportal.example (the redirect to the portal, push registration handlers) and
-// logger.example (log entries). Users are those of users.txt; GET /standin/state on any host shows
+// logger.example (log entries). Users are those of users.txt; GET logger.example/standin/state shows
 // what the portal kept.
 using System;
 using System.Collections.Concurrent;
@@ -123,6 +123,6 @@ app.MapGet("/standin/state", () =>
 {
     lock (logins) lock (registrations) lock (logs)
         return Results.Json(new { logins = logins.ToList(), registrations = registrations.Select(r => new Dictionary<string, string>(r)).ToList(), logs = logs.ToList() });
-});
+}).RequireHost(LogServer);
 
 app.Run();
