@@ -185,8 +185,8 @@ namespace TellaVan.Droid
                 Mvx.Resolve<IMvxAndroidCurrentTopActivity>();
             Activity activity = currentTopActivity.Activity;
             Java.IO.File pathFile = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDownloads);
-            // On a first request the checker returns false and the download stops here.
-            // OnRequestPermissionsResult only retries when fileUrl is set.
+            // On a first request the checker returns false; the url waits in fileUrl until
+            // OnRequestPermissionsResult resumes the download.
             if (AndroidPermissionChecker.CheckIfUserGrantPermission(activity, new string[] { Android.Manifest.Permission.WriteExternalStorage }) && !string.IsNullOrEmpty(url))
             {
                 string pathDownload = global::Android.OS.Environment.DirectoryDownloads;
@@ -243,39 +243,38 @@ namespace TellaVan.Droid
                             intent.SetDataAndType(uriPath, typ);
                             global::Android.Content.PM.PackageManager pm = activity.PackageManager;
 
-                            // When no app resolves the intent, nothing is shown. The store dialog
-                            // appears only if starting a resolved activity still fails.
-                            if (intent.ResolveActivity(pm) != null)
+                            // When no app can open the file, StartActivity throws and the store
+                            // dialog is shown.
+                            try
                             {
-                                try
+                                StartActivity(intent);
+                            }
+                            catch (ActivityNotFoundException)
+                            {
+                                var alert = new AlertDialog.Builder(this);
+                                alert.SetTitle("No document reader found");
+                                alert.SetMessage("Redirect to Google Play?");
+                                alert.SetPositiveButton("Redirect", (senderAlert, args) =>
                                 {
-                                    StartActivity(intent);
-                                }
-                                catch (ActivityNotFoundException)
+                                    RedirectToStore(url);
+                                    Toast.MakeText(this, "Redirected to Google Play", ToastLength.Short).Show();
+                                });
+
+                                alert.SetNegativeButton("No, thanks", (senderAlert, args) =>
                                 {
-                                    var alert = new AlertDialog.Builder(this);
-                                    alert.SetTitle("No document reader found");
-                                    alert.SetMessage("Redirect to Google Play?");
-                                    alert.SetPositiveButton("Redirect", (senderAlert, args) =>
-                                    {
-                                        RedirectToStore(url);
-                                        Toast.MakeText(this, "Redirected to Google Play", ToastLength.Short).Show();
-                                    });
+                                    Toast.MakeText(this, string.Format("File '{0}' saved to '{1}' folder.", localFilename, pathFile.AbsolutePath), ToastLength.Short).Show();
+                                });
 
-                                    alert.SetNegativeButton("No, thanks", (senderAlert, args) =>
-                                    {
-                                        // The folder shown in this message differs from the
-                                        // Downloads root the file was written to.
-                                        Toast.MakeText(this, string.Format("File '{0}' saved to '{1}' folder.", localFilename, global::Android.OS.Environment.DirectoryDownloads + "/JaltevioInfo"), ToastLength.Short).Show();
-                                    });
-
-                                    Dialog dialog = alert.Create();
-                                    dialog.Show();
-                                }
+                                Dialog dialog = alert.Create();
+                                dialog.Show();
                             }
                         }
                     }
                 }
+            }
+            else
+            {
+                fileUrl = url;
             }
         }
 
