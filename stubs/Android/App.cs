@@ -161,7 +161,6 @@ namespace Android.Content
         public ActivityFlags Flags { get; private set; }
         public Bundle Extras { get { return extras; } }
         internal Type Component { get; private set; }
-        internal Intent Target { get; private set; }
         internal object Request { get; set; }
 
         public Intent SetFlags(ActivityFlags flags)
@@ -202,7 +201,7 @@ namespace Android.Content
 
         public static Intent CreateChooser(Intent target, string title)
         {
-            return new Intent(ActionChooser) { Target = target };
+            return new Intent(ActionChooser);
         }
 
         public override string ToString()
@@ -389,8 +388,6 @@ namespace Android.App
 
         public string Title { get; set; }
 
-        public bool IsFinishing { get; private set; }
-
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
         }
@@ -443,7 +440,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             Phone.Current.Finish(this);
         }
 
@@ -472,14 +468,9 @@ namespace Android.App
         internal readonly List<KeyValuePair<string, EventHandler<DialogClickEventArgs>>> Buttons =
             new List<KeyValuePair<string, EventHandler<DialogClickEventArgs>>>();
 
-        public bool IsShowing
-        {
-            get { return owner != null && owner.Dialogs.Contains(this); }
-        }
-
         public void Show()
         {
-            if (owner != null && !IsShowing)
+            if (owner != null && !owner.Dialogs.Contains(this))
                 owner.Dialogs.Add(this);
         }
 

@@ -50,8 +50,8 @@ namespace Android.Device
         public Assembly App { get; private set; }
         public string AppFolder { get; private set; }
         public string DataFolder { get; private set; }
-        public string Language { get; set; } = "en";
-        public string Model { get; set; } = "Pixel 3";
+        public string Language { get; } = "en";
+        public string Model { get; } = "Pixel 3";
         public Exception Crash { get; private set; }
         public readonly List<Activity> Activities = new List<Activity>();
         public readonly List<string> Toasts = new List<string>();

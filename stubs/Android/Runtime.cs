@@ -93,7 +93,6 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
-        M = 23,
         O = 26,
         P = 28
     }
@@ -121,7 +120,7 @@ namespace Android.OS
 
     public class Bundle : Java.Lang.Object
     {
-        internal readonly Dictionary<string, string> Values = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> Values = new Dictionary<string, string>();
 
         public string GetString(string key)
         {

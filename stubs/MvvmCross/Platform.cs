@@ -16,11 +16,6 @@ namespace MvvmCross.Platform
             return (TService)MvxSimpleIoCContainer.Instance.Resolve(typeof(TService));
         }
 
-        public static bool CanResolve<TService>() where TService : class
-        {
-            return MvxSimpleIoCContainer.Instance.CanResolve(typeof(TService));
-        }
-
         public static void RegisterType<TInterface, TType>() where TInterface : class where TType : class, TInterface
         {
             MvxSimpleIoCContainer.Instance.Register(typeof(TInterface), () => IocConstruct(typeof(TType)));
@@ -87,12 +82,6 @@ namespace MvvmCross.Platform.IoC
         {
             lock (resolvers)
                 resolvers[type] = constructor;
-        }
-
-        public bool CanResolve(Type type)
-        {
-            lock (resolvers)
-                return resolvers.ContainsKey(type);
         }
 
         public object Resolve(Type type)
