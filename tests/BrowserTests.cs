@@ -33,11 +33,15 @@ namespace TellaVan.Tests
         {
             var phone = Device.Start().SignIn();
 
+            var file = Path.Combine(phone.ExternalStorage, "Download", "House rules.pdf");
+            phone.Tap(2);
+            phone.Answer(false);
+            Assert.False(File.Exists(file));
+
             phone.Tap(2);
             Assert.Contains("permission request: android.permission.WRITE_EXTERNAL_STORAGE", phone.Screen());
             phone.Answer(true);
 
-            var file = Path.Combine(phone.ExternalStorage, "Download", "House rules.pdf");
             Assert.Equal("House rules.pdf for tenant1", File.ReadAllText(file));
             Assert.Equal("reader: android.intent.action.VIEW content://com.tellavan.droid.FileProvider/downloads/House%20rules.pdf application/pdf",
                          phone.Sent.Single());

@@ -20,6 +20,8 @@ namespace TellaVan.Tests
         public void MessageOverTheBrowserAsksThenOpensItsLink()
         {
             var phone = Device.Start().SignIn();
+            phone.Push(Message(null));
+            Assert.DoesNotContain("dialog:", phone.Screen());
 
             phone.Push(Message(News));
             Assert.Contains("dialog: Sauna / Open again [OK]", phone.Screen());
