@@ -529,8 +529,14 @@ namespace Android.Device
             public void Post(Action action)
             {
                 Interlocked.Increment(ref pending);
-                if (!queue.IsAddingCompleted)
+                try
+                {
                     queue.Add(action);
+                }
+                catch (InvalidOperationException)
+                {
+                    // The app was quit: work that it had left running has no UI thread to return to.
+                }
             }
 
             public void Stop()
