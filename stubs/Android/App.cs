@@ -158,14 +158,12 @@ namespace Android.Content
         public string Action { get; private set; }
         public Android.Net.Uri Data { get; set; }
         public string Type { get; private set; }
-        public ActivityFlags Flags { get; private set; }
         public Bundle Extras { get { return extras; } }
         internal Type Component { get; private set; }
         internal object Request { get; set; }
 
         public Intent SetFlags(ActivityFlags flags)
         {
-            Flags = flags;
             return this;
         }
 

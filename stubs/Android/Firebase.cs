@@ -23,31 +23,14 @@ namespace Firebase.Iid
     {
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
 
-        private static string TokenFile
-        {
-            get { return Path.Combine(Phone.Current.DataFolder, "firebase", "token"); }
-        }
-
         public string Token
         {
-            get
-            {
-                lock (this)
-                {
-                    if (!File.Exists(TokenFile))
-                    {
-                        Directory.CreateDirectory(Path.GetDirectoryName(TokenFile));
-                        File.WriteAllText(TokenFile, Convert.ToBase64String(Guid.NewGuid().ToByteArray()) + ":" + Guid.NewGuid().ToString("N"));
-                    }
-                    return File.ReadAllText(TokenFile);
-                }
-            }
+            get { return Phone.Current.Kept("firebase-token", () => Convert.ToBase64String(Guid.NewGuid().ToByteArray()) + ":" + Guid.NewGuid().ToString("N")); }
         }
 
         public void DeleteInstanceId()
         {
-            lock (this)
-                File.Delete(TokenFile);
+            File.Delete(Path.Combine(Phone.Current.DataFolder, "firebase-token"));
         }
     }
 }

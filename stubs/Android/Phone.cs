@@ -421,12 +421,18 @@ namespace Android.Device
             return contentFiles.TryGetValue(uri.ToString(), out path) ? path : new Uri(uri.ToString()).LocalPath;
         }
 
-        private string Kept(string name, Func<string> make)
+        /// <summary>
+        /// A value of the install, made once and kept in the data folder until its file is deleted.
+        /// </summary>
+        internal string Kept(string name, Func<string> make)
         {
             var file = Path.Combine(DataFolder, name);
-            if (!File.Exists(file))
-                File.WriteAllText(file, make());
-            return File.ReadAllText(file);
+            lock (this)
+            {
+                if (!File.Exists(file))
+                    File.WriteAllText(file, make());
+                return File.ReadAllText(file);
+            }
         }
 
         // Screen
@@ -442,7 +448,7 @@ namespace Android.Device
                 {
                     var text = view as TextView;
                     var web = view as WebView;
-                    screen.Append("  " + view.IdName + (view.Visibility == ViewStates.Visible ? "" : " (hidden)"));
+                    screen.Append("  " + view.IdName + (view.Visibility == ViewStates.Visible ? "" : " (hidden)") + (view.IsFocused ? " (focused)" : ""));
                     if (text != null)
                         screen.Append(": " + (text.IsPassword ? new string('*', text.Text.Length) : text.Text));
                     if (web != null)

@@ -218,11 +218,11 @@ namespace Android.Webkit
             get { return Phone.Current.Cookies; }
         }
 
-        public bool AcceptCookie { get; private set; } = true;
+        private bool acceptCookie = true;
 
         public void SetAcceptCookie(bool accept)
         {
-            AcceptCookie = accept;
+            acceptCookie = accept;
         }
 
         private static string HostOf(string url)
@@ -235,7 +235,7 @@ namespace Android.Webkit
 
         public void SetCookie(string url, string value)
         {
-            if (!AcceptCookie)
+            if (!acceptCookie)
                 return;
             var pair = value.Split(';')[0].Split(new[] { '=' }, 2);
             lock (cookies)
