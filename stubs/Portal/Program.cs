@@ -1,7 +1,7 @@
 // Stand-in for the portal's servers (ASP.NET Core from the SDK's shared framework), run by
 // stubs/network.sh on port 443 for secure.portal.example (SOAP login, pages, documents, sign-out),
-// secure.housingportal.example (the redirect to the portal, push registration handlers) and
-// logger.example (log entries). Users are those of users.txt; GET logger.example/standin/state shows
+// secure.housingportal.example (the redirect to the portal, push registration handlers),
+// www.portal.example (public documents) and logger.example (log entries). Users are those of users.txt; GET logger.example/standin/state shows
 // what the portal kept.
 using System;
 using System.Collections.Concurrent;
@@ -68,12 +68,13 @@ app.MapPost("/_vti_bin/authentication.asmx", async (HttpContext context) =>
 
 app.MapGet("/", (HttpRequest request) => Page("Housing portal", $"<p>Welcome, {UserOf(request)}</p>"
     + "<a href=\"/news.aspx\">News</a> <a href=\"/Documents/House%20rules.pdf\">House rules</a> <a href=\"/Documents/Lease.docx\">Lease</a> "
-    + "<a href=\"/upload.aspx\">Send an attachment</a> <a href=\"/_layouts/15/authn_signout.aspx\">Sign out</a>")).RequireHost(Portal);
-app.MapGet("/news.aspx", () => Page("News", "<p>The sauna is open again.</p><a href=\"/\">Home</a>")).RequireHost(Portal);
+    + "<a href=\"/upload.aspx\">Send an attachment</a> <a href=\"/_layouts/15/authn_signout.aspx\">Sign out</a> "
+    + "<a href=\"https://www.portal.example/Documents/Sauna%20times.pdf\">Sauna times</a> <a href=\"/Archive/Minutes%202019.pdf\">Old minutes</a>")).RequireHost(Portal);
+app.MapGet("/news.aspx", () => Page("News", "<p>The sauna is open again.</p><a href=\"/\">Home</a> <a href=\"mailto:service@portal.example\">Write to us</a>")).RequireHost(Portal);
 app.MapGet("/upload.aspx", () => Page("Send an attachment", "<form method=\"post\" enctype=\"multipart/form-data\"><input type=\"file\" name=\"attachment\"></form>")).RequireHost(Portal);
 app.MapGet("/Documents/{name}", (string name, HttpRequest request) =>
-    Results.Bytes(System.Text.Encoding.UTF8.GetBytes($"{name} for {UserOf(request)}"),
-        name.EndsWith(".pdf") ? "application/pdf" : "application/vnd.openxmlformats-officedocument.wordprocessingml.document")).RequireHost(Portal);
+    Results.Bytes(System.Text.Encoding.UTF8.GetBytes($"{name} for {UserOf(request) ?? "everyone"}"),
+        name.EndsWith(".pdf") ? "application/pdf" : "application/vnd.openxmlformats-officedocument.wordprocessingml.document")).RequireHost(Portal, "www.portal.example");
 app.MapGet("/_layouts/15/Login.aspx", () => Page("Sign in", "<p>Sign in with the app.</p>")).RequireHost(Portal);
 app.MapGet("/_layouts/15/authn_signout.aspx", (HttpContext context) =>
 {
