@@ -20,6 +20,8 @@ namespace TellaVan.Tests
 
             phone.Tap(1);
             Assert.Equal(Portal.Start + "news.aspx", Web(phone).Url);
+            phone.Tap(2);
+            Assert.Null(phone.Crash);
             phone.Click("backButton");
             Assert.Equal(Portal.Start, Web(phone).Url);
             Assert.DoesNotContain("(progress)", phone.Screen());
@@ -45,6 +47,12 @@ namespace TellaVan.Tests
             Assert.Equal("House rules.pdf for tenant1", File.ReadAllText(file));
             Assert.Equal("reader: android.intent.action.VIEW content://com.tellavan.droid.FileProvider/downloads/House%20rules.pdf application/pdf",
                          phone.Sent.Single());
+
+            phone.Tap(6);
+            Assert.Equal("Sauna times.pdf for everyone", File.ReadAllText(Path.Combine(phone.ExternalStorage, "Download", "Sauna times.pdf")));
+            phone.Tap(7);
+            Assert.False(File.Exists(Path.Combine(phone.ExternalStorage, "Download", "Minutes 2019.pdf")));
+            Assert.Null(phone.Crash);
         }
 
         [Fact]

@@ -55,6 +55,9 @@ namespace TellaVan.Tests
 
             Assert.IsType<BrowserActivity>(phone.Top);
             Assert.Equal(News, phone.Find<WebView>("webView").Url);
+
+            phone = Device.Start(folder, "https://www.example.org/");
+            Assert.Equal(Portal.Start, phone.Find<WebView>("webView").Url);
         }
 
         [Fact]

@@ -32,9 +32,9 @@ namespace TellaVan.Tests
             return State()["registrations"].Where(r => (string)r["deviceId"] == phone.AndroidId).ToArray();
         }
 
-        public static Phone SignIn(this Phone phone, string password = "Spring-2026")
+        public static Phone SignIn(this Phone phone, string password = "Spring-2026", string login = "tenant1")
         {
-            phone.Type("loginEditText", "tenant1");
+            phone.Type("loginEditText", login);
             phone.Type("passwordEditText", password);
             phone.Click("loginButton");
             return phone;
@@ -66,6 +66,8 @@ namespace TellaVan.Tests
             Assert.Equal(Constants.PmcID, (string)registration["pmcId"]);
             Assert.Equal("tenant1", (string)registration["user"]);
             Assert.Null(phone.Crash);
+
+            Assert.IsType<BrowserActivity>(Device.Start().SignIn("Весна-2026", "tenant3").Top);
         }
 
         [Fact]

@@ -40,6 +40,7 @@ namespace TellaVan.Tests
             Assert.Equal("", phone.Find<EditText>("loginEditText").Text);
             Assert.Equal("Incorrect login or password", phone.Find<TypefaceTextView>("loginIncorrectTextView").Text);
             Assert.Equal("fonts/AppFont.ttf", phone.Find<TypefaceTextView>("loginIncorrectTextView").Typeface.Path);
+            Assert.Null(new TypefaceTextView(phone.Top).Typeface);
             Assert.False(phone.Visible("loginIncorrectImage"));
             var channel = phone.NotificationManager.Channels.Single();
             Assert.Equal(("JaltevioPushChannel", "Portal messages"), (channel.Id, channel.Name));

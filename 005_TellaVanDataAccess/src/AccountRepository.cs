@@ -35,9 +35,12 @@ namespace TellaVan.DataAccess
                 streamWriter.Flush();
             }
 
-            var response = await request.GetResponseAsync();
-
-            string responseContent = new StreamReader(response.GetResponseStream()).ReadToEnd();
+            string responseContent;
+            using (var response = await request.GetResponseAsync())
+            using (var responseStream = new StreamReader(response.GetResponseStream()))
+            {
+                responseContent = responseStream.ReadToEnd();
+            }
             // If the body is empty, DeserializeObject returns null and this line throws
             // NullReferenceException.
             string registrationId = JsonConvert.DeserializeObject<PushRegistration>(responseContent).registrationId;
@@ -88,6 +91,7 @@ namespace TellaVan.DataAccess
             // The response body is never read; a non-success status still throws WebException from
             // GetResponseAsync.
             var response = await request.GetResponseAsync();
+            response.Dispose();
         }
     }
 }

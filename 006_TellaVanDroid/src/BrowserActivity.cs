@@ -196,8 +196,10 @@ namespace TellaVan.Droid
                 {
                     // Content URIs are copied into memory only; this branch writes nothing and
                     // opens nothing.
-                    var fileStream = activity.ContentResolver.OpenInputStream(global::Android.Net.Uri.Parse(url));
-                    fileStream.CopyTo(mstream);
+                    using (var fileStream = activity.ContentResolver.OpenInputStream(global::Android.Net.Uri.Parse(url)))
+                    {
+                        fileStream.CopyTo(mstream);
+                    }
                 }
                 else
                 {
@@ -215,7 +217,22 @@ namespace TellaVan.Droid
                         handler.CookieContainer.Add(uri, new Cookie("FedAuth", fedAuthCookieValue));
                         HttpClient client = new HttpClient(handler);
                         client.BaseAddress = uri;
-                        var byteFile = await client.GetByteArrayAsync(uri);
+                        byte[] byteFile;
+                        // A network failure or an error status ends the download here instead of
+                        // escaping this async void method; the client is released either way.
+                        try
+                        {
+                            byteFile = await client.GetByteArrayAsync(uri);
+                        }
+                        catch (Exception exp)
+                        {
+                            Galnolio.MvvmCross.Logger.Logger.Instance.Warning("DownloadFileAsync error: " + exp.Message);
+                            return;
+                        }
+                        finally
+                        {
+                            client.Dispose();
+                        }
                         // The last URL segment, URL-decoded, names the file, e.g.
                         // ".../Docs/Annual%20Report.pdf" becomes "Annual Report.pdf".
                         var localFilename = System.IO.Path.GetFileName(WebUtility.UrlDecode(CutFilename(url)));
@@ -297,8 +314,11 @@ namespace TellaVan.Droid
 
         private string ParseFedAuthCookieValue(string cookie)
         {
-            // The cookie header is split on ';', e.g. "a=1; FedAuth=xyz" gives "xyz". A null
-            // cookie string throws here.
+            // The cookie header is split on ';', e.g. "a=1; FedAuth=xyz" gives "xyz". A host with
+            // no cookie gives null, and so an empty value.
+            if (cookie == null)
+                return String.Empty;
+
             var list = cookie.Split(';');
 
             var fedAuth = list.Where(item => item.Contains("FedAuth"));

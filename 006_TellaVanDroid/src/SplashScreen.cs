@@ -30,7 +30,11 @@ namespace TellaVan.Droid
             if (extras != null)
             {
                 string url = extras.GetString("url");
-                if (!string.IsNullOrEmpty(url))
+                // Any app can start this activity with a link, so only https links into the
+                // portal are opened.
+                System.Uri link;
+                if (System.Uri.TryCreate(url, System.UriKind.Absolute, out link) && link.Scheme == System.Uri.UriSchemeHttps
+                    && (link.Host == "secure.portal.example" || link.Host == "secure.housingportal.example"))
                 {
                     Services.PushMessageHandlerService.ShowNotification(url);
                 }

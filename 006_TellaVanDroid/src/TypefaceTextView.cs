@@ -47,6 +47,10 @@ namespace TellaVan.Droid
 
         private void Initialize()
         {
+            // Without a typeface attribute the view keeps its default font.
+            if (string.IsNullOrEmpty(fontPath))
+                return;
+
             Android.Graphics.Typeface customFont = Android.Graphics.Typeface.CreateFromAsset(Context.Assets, fontPath);
 
             if (Typeface != null)

@@ -94,7 +94,15 @@ namespace TellaVan.Droid
                 var activity = view.Context as Activity;
                 if (activity != null)
                 {
-                    activity.StartActivity(intent);
+                    // A link whose scheme no installed app handles is left alone.
+                    try
+                    {
+                        activity.StartActivity(intent);
+                    }
+                    catch (ActivityNotFoundException)
+                    {
+                        Logger.Instance?.Warning("No app handles " + url);
+                    }
                 }
             }
 
@@ -123,8 +131,8 @@ namespace TellaVan.Droid
                     $"<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">\r\n  <soap:Body>\r\n    <Login xmlns=\"http://schemas.microsoft.com/sharepoint/soap/\">\r\n      <username>{login}</username>\r\n      <password>{password}</password>\r\n    </Login>\r\n  </soap:Body>\r\n</soap:Envelope>";
 
                 var webRequest = (HttpWebRequest)WebRequest.Create("https://secure.portal.example/_vti_bin/authentication.asmx");
-                byte[] soapByteArray = System.Text.Encoding.ASCII.GetBytes(soap);
-                webRequest.ContentType = "text/xml";
+                byte[] soapByteArray = System.Text.Encoding.UTF8.GetBytes(soap);
+                webRequest.ContentType = "text/xml; charset=utf-8";
                 webRequest.ContentLength = soapByteArray.Length;
                 webRequest.Method = "POST";
                 webRequest.ServicePoint.ConnectionLimit = 1000;

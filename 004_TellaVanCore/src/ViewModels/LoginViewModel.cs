@@ -67,8 +67,8 @@ namespace TellaVan.Core.ViewModels
                 if (FormFocusLost != null)
                 {
                     FormFocusLost();
-                    ProgressView.IsShown = false;
                 }
+                ProgressView.IsShown = false;
 
                 return;
             }
