@@ -15,7 +15,7 @@ namespace TellaVan.Droid
         {
             var isPermissionGranted = false;
 
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 // True when at least one permission is still missing.
                 var allPermissionsGranted = permissions.Any(x => activity.CheckSelfPermission(x) != Permission.Granted);

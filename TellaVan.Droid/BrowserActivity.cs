@@ -52,7 +52,7 @@ namespace TellaVan.Droid
         string fileUrl;
         
 
-        private new BrowserViewModel Vm => (BrowserViewModel)ViewModel;
+        private BrowserViewModel Vm => ViewModel;
 
         #region METHODS
 

@@ -35,7 +35,7 @@ namespace TellaVan.Droid.Utils
         {
             // Channels exist only from API 26; older versions skip this and post without a
             // channel.
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.O)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var channel = new Android.App.NotificationChannel(channelId, channelName, Android.App.NotificationImportance.High);
                 channel.LockscreenVisibility = NotificationVisibility.Public;

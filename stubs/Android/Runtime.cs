@@ -93,6 +93,7 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
+        M = 23,
         O = 26,
         P = 28
     }
