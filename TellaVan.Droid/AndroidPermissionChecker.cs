@@ -17,10 +17,9 @@ namespace TellaVan.Droid
 
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
-                // True when at least one permission is still missing.
-                var allPermissionsGranted = permissions.Any(x => activity.CheckSelfPermission(x) != Permission.Granted);
+                var anyPermissionMissing = permissions.Any(x => activity.CheckSelfPermission(x) != Permission.Granted);
 
-                if (allPermissionsGranted)
+                if (anyPermissionMissing)
                 {
                     // RequestPermissions is asynchronous, so the re-check below still sees the old
                     // state and returns false on a first request.

@@ -189,7 +189,6 @@ namespace TellaVan.Droid
             // OnRequestPermissionsResult resumes the download.
             if (AndroidPermissionChecker.CheckIfUserGrantPermission(activity, new string[] { Android.Manifest.Permission.WriteExternalStorage }) && !string.IsNullOrEmpty(url))
             {
-                string pathDownload = global::Android.OS.Environment.DirectoryDownloads;
                 var mstream = new MemoryStream();  // memory stream
 
                 if (url.Contains("content://"))
@@ -258,7 +257,6 @@ namespace TellaVan.Droid
                             string typ = GetMimeType(localPath);
                             intent.SetFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.NewTask);
                             intent.SetDataAndType(uriPath, typ);
-                            global::Android.Content.PM.PackageManager pm = activity.PackageManager;
 
                             // When no app can open the file, StartActivity throws and the store
                             // dialog is shown.

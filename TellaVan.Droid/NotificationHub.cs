@@ -111,7 +111,7 @@ namespace TellaVan.Droid
             }
             catch (Exception e)
             {
-                Galnolio.MvvmCross.Logger.Logger.Instance.Error(e.ToString() ?? "");
+                Galnolio.MvvmCross.Logger.Logger.Instance.Error(e.ToString());
             }
         }
     }
