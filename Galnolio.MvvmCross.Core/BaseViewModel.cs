@@ -69,14 +69,14 @@ namespace Galnolio.MvvmCross.Core
         /// <summary>
         /// Run actioin on UI thread
         /// </summary>
-        /// <param name="stuff">Method that need to be run on Main thread</param>
-        protected void RunOnMainThread(Action stuff)
+        /// <param name="action">Method that need to be run on Main thread</param>
+        protected void RunOnMainThread(Action action)
         {
             // The dispatcher is resolved from the MvvmCross container on every call, so it must be
             // registered before this runs.
             IMvxMainThreadDispatcher dispatcher = Mvx.Resolve<IMvxMainThreadDispatcher>();
             // The action is queued to the UI thread. This method does not wait for it to finish.
-            dispatcher.RequestMainThreadAction(stuff);
+            dispatcher.RequestMainThreadAction(action);
         }
 
         #endregion
