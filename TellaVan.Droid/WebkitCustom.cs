@@ -149,7 +149,7 @@ namespace TellaVan.Droid
                     Logger.Instance?.Warning(message);
                 }
                 else if (webRequest.ServicePoint.CurrentConnections > 50)
-                    Logger.Instance?.Info($"Number of this client's connections: { webRequest.ServicePoint.CurrentConnections}");
+                    Logger.Instance?.Info(message);
 
                 var cookieContainer = new CookieContainer();
                 webRequest.CookieContainer = cookieContainer;
